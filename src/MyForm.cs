@@ -123,9 +123,9 @@ namespace EEGSampler
                         Array.Copy(intSampleArray1, 1, intSampleArray1, 0, intNumofSamples - 1);
                         Array.Copy(intSampleArray2, 1, intSampleArray2, 0, intNumofSamples - 1);
                         Array.Copy(intSampleArray3, 1, intSampleArray3, 0, intNumofSamples - 1);
-                        // Only intCurrArrayCntr is moved back. The read index intCurrArrayCntr +
-                        // myCounter therefore stays at intNumofSamples - 1 for every sample that
-                        // follows.
+                        // intCurrArrayCntr is moved back, so the read index intCurrArrayCntr +
+                        // myCounter stays at intNumofSamples - 1 for every sample that follows.
+                        // After the loop it is moved on by the samples read in this tick.
                         intCurrArrayCntr = (short)(intCurrArrayCntr - 1);
                         // Once the data has shifted, every drawn point is at the wrong x position,
                         // so the whole picture is repainted instead of drawn one segment at a
@@ -156,6 +156,7 @@ namespace EEGSampler
                 if (myShiftFlag == true)
                 { 
                     //scroll left for continuous update
+                    intCurrArrayCntr = (short)(intCurrArrayCntr + myCounter);
                     pictureBox1.Invalidate();
                 }
                 else
@@ -372,6 +373,10 @@ namespace EEGSampler
             this.pictureBox1.TabStop = false;
             this.pictureBox1.Paint += new System.Windows.Forms.PaintEventHandler(this.pictureBox1_Paint);
             // 
+            // serialPort1
+            // 
+            this.serialPort1.ReadTimeout = 500;
+            // 
             // openFileDialog1
             // 
             this.openFileDialog1.FileName = "openFileDialog1";
@@ -553,7 +558,7 @@ namespace EEGSampler
             printDialog1.AllowCurrentPage = true;
             this.printDialog1.Document = this.printDocument1;
             // Landscape suits the wide, three-strip plot.
-            this.printDialog1.PrinterSettings.DefaultPageSettings.Landscape = true;
+            this.printDocument1.DefaultPageSettings.Landscape = true;
 
             DialogResult result = printDialog1.ShowDialog();
             if (result == DialogResult.OK)
@@ -570,11 +575,11 @@ namespace EEGSampler
             {
                 // The pens, brush and graphics object are released just before the form closes.
                 if (myRedPen != null) { myRedPen.Dispose(); };
+                if (myBlackPen != null) { myBlackPen.Dispose(); };
+                if (FormGraphic != null) { FormGraphic.Dispose(); };
+                if (myBrush != null) { myBrush.Dispose(); };
+                Close();
             };
-            if (myBlackPen != null) { myBlackPen.Dispose(); };
-            if (FormGraphic != null) { FormGraphic.Dispose(); };
-            if (myBrush != null) { myBrush.Dispose(); };
-            Close();
         }
 
         //about

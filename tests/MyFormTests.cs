@@ -202,7 +202,7 @@ namespace EEGSampler.Tests
             Assert.True(Ui.WaitFor(() => Directory.GetFiles(pdfs, "*.pdf").Length > before, 30));
             string pdf = new DirectoryInfo(pdfs).GetFiles("*.pdf").OrderBy(f => f.LastWriteTime).Last().FullName;
             System.Threading.Thread.Sleep(1000);
-            string info = Run("pdfinfo", pdf), text = Run("pdftotext", "-raw " + pdf + " -");
+            string info = Output("pdfinfo", pdf), text = Output("pdftotext", "-raw " + pdf + " -");
             Match size = Regex.Match(info, @"Pages: +1\n(.|\n)*Page size: +(\d+) x (\d+)");
             Assert.True(size.Success, info);
             Assert.True(int.Parse(size.Groups[2].Value) > int.Parse(size.Groups[3].Value), info);
@@ -210,7 +210,7 @@ namespace EEGSampler.Tests
             Assert.Contains("Baud Rate: 28800 COM Port: " + Board.Port + ", Sampling Time: 30 seconds", text);
         });
 
-        static string Run(string command, string arguments)
+        static string Output(string command, string arguments)
         {
             var start = new ProcessStartInfo(command, arguments);
             start.UseShellExecute = false;

@@ -138,6 +138,11 @@ namespace EEGSampler
                     // A ReadLine timeout ends the loop and is treated as the device no longer
                     // answering.
                     myPortStatus = true;
+                }
+                catch (FormatException)
+                {
+                    // A line that is not a number, such as a partial first line, is skipped and
+                    // its sample is read again from the lines that follow.
                 };
             };
 
@@ -444,8 +449,8 @@ namespace EEGSampler
                 comboBox3.Text = theKey.GetValue(comboBox3.Name, comboBox3.Text).ToString();
                 string myIntString;
                 if (checkbox1.Checked == true)
-                { myIntString = "1"; }
-                else { myIntString = "0"; };
+                { myIntString = "True"; }
+                else { myIntString = "False"; };
                 checkbox1.Checked = Convert.ToBoolean(theKey.GetValue(checkbox1.Name, myIntString).ToString());
             }
             //create sampling timer
@@ -471,7 +476,7 @@ namespace EEGSampler
             var openFD = new OpenFileDialog();
             openFD.FileName = "MyEEGSample1";
             openFD.DefaultExt = "eeg";
-            openFD.Filter = "EEG files (*.eeg) | *.eeg | All files(*.*) | *.*";
+            openFD.Filter = "EEG files (*.eeg)|*.eeg|All files (*.*)|*.*";
             DialogResult result = openFD.ShowDialog();
             if (result == DialogResult.OK)
             {
@@ -711,6 +716,7 @@ namespace EEGSampler
             FormGraphic.DrawString(myText, myFont, myBrush, fx1, fy, myStrFmt);
 
             //write minor scale
+            myFont.Dispose();
             myFont = new Font("Arial", 8);
             // The label step is 5 s by default. A 5 s capture (mywidth 0) is labelled every
             // second, and a 60 s capture (mywidth 55) every 10 s. For example, 15 s gives the
@@ -803,6 +809,9 @@ namespace EEGSampler
             FormGraphic.DrawString(myText, myFont, myBrush, x - 20, my2 - 80, myStrFmt);
             myText = "Ch 3";
             FormGraphic.DrawString(myText, myFont, myBrush, x - 20, I2 - 80, myStrFmt);
+            myFont.Dispose();
+            myBrush.Dispose();
+            myStrFmt.Dispose();
         }
 
         //start sampling
@@ -819,7 +828,8 @@ namespace EEGSampler
                 serialPort1.Close();
                 return;
             };
-            // Set before the checks below, and cleared again if the settings are incomplete.
+            // Set before the checks below, and cleared again if the settings are incomplete or the
+            // port does not open.
             samplingActive = true;
 
             //at start of sampling
@@ -838,6 +848,7 @@ namespace EEGSampler
                 theKey.SetValue(comboBox2.Name, comboBox2.Text);
                 theKey.SetValue(comboBox3.Name, comboBox3.Text);
                 theKey.SetValue(checkbox1.Name, checkbox1.Checked);
+                theKey.Close();
             }
 
             //start serial port
@@ -855,11 +866,18 @@ namespace EEGSampler
             }
             catch (UnauthorizedAccessException)
             {
+                samplingActive = false;
                 MessageBox.Show("Unauthorised Access", "Unauthorised Access", MessageBoxButtons.OK);
+            }
+            catch (IOException ex)
+            {
+                // A port that is gone, or under Mono one that is denied, gives an IOException.
+                samplingActive = false;
+                MessageBox.Show(ex.Message, "Port Not Opened", MessageBoxButtons.OK);
             };
             if (samplingActive == false)
             {
-                serialPort1.WriteLine("s");
+                if (serialPort1.IsOpen) { serialPort1.WriteLine("s"); };
                 serialPort1.Close();
                 return;
             };
@@ -1138,9 +1156,9 @@ namespace EEGSampler
         {
             //draw available samples
             ShowGraticules(pGraphics, bounds);
-            // Plots the first intNumofSamples slots, so after a scroll it shows the shifted
-            // buffer.
-            int myNumsamples = (int)this.intNumofSamples;
+            // While sampling, only the slots already read this capture are plotted; otherwise the
+            // first intNumofSamples slots, so after a scroll it shows the shifted buffer.
+            int myNumsamples = samplingActive ? intCurrArrayCntr : (int)this.intNumofSamples;
             for (int i1 = 0; i1 < myNumsamples; i1++)
             {
                 PlotCh1Sample(pGraphics, bounds, lineWidth, i1);

@@ -62,11 +62,17 @@ namespace EEGSampler.Tests
                 Assert.True(((CheckBox)form.Controls["checkbox1"]).Checked);
                 Assert.InRange(DateTime.Now - DateTime.Parse(Text(form, "textBox1")), TimeSpan.Zero, TimeSpan.FromMinutes(1));
                 form.Dispose();
+                //settings saved without the checkbox
+                key.DeleteValue("checkbox1");
+                form = NewForm();
+                Assert.Equal(Board.Port, Text(form, "comboBox1"));
+                Assert.False(((CheckBox)form.Controls["checkbox1"]).Checked);
+                form.Dispose();
             }
         });
 
         [Fact]
-        public void CaptureWithAFieldEmptyAsksForSettings() => Ui.Run(() =>
+        public void CaptureAsksForSettingsAndForAPortThatOpens() => Ui.Run(() =>
         {
             Application.UserAppDataRegistry.DeleteSubKeyTree("MyForm", false);
             MyForm form = NewForm();
@@ -74,6 +80,16 @@ namespace EEGSampler.Tests
             var seen = Ui.Answer(Ui.Click("OK"));
             ((Button)form.Controls["button1"]).PerformClick();
             Assert.Equal(new[] { "Settings Not Made: Please Select Port, Baud Rate & Sampling Time!" }, seen);
+            Assert.True(Idle(form));
+            Assert.False(PortOpen(form));
+            form.Dispose();
+            //the board is unplugged after the port list is made
+            var board = new Board(new int[0]);
+            form = NewForm();
+            board.Dispose();
+            seen = Ui.Answer(Ui.Click("OK"));
+            StartCapture(form, "5", false);
+            Assert.Equal(new[] { "Port Not Opened: No such file or directory" }, seen);
             Assert.True(Idle(form));
             Assert.False(PortOpen(form));
             form.Dispose();
@@ -114,7 +130,7 @@ namespace EEGSampler.Tests
         [Fact]
         public void CaptureReadsTheChannelsInOrderAndSavesTheSettings() => Ui.Run(() =>
         {
-            using (var board = new Board(Enumerable.Range(0, 3750).Select(v => v % 997)))
+            using (var board = new Board(Enumerable.Range(0, 3750).Select(v => v % 997), "-"))
             {
                 MyForm form = NewForm();
                 StartCapture(form, "5", false);

@@ -105,17 +105,17 @@ namespace EEGSampler.Tests
         }
     }
 
-    //the board's stand-in, stubs/board.py, sending the given values on Board.Port
+    //the board's stand-in, stubs/board.py, sending the given lines, then the values, on Board.Port
     sealed class Board : IDisposable
     {
         public const string Port = "/dev/ttyUSB7";
         readonly List<string> Received = new List<string>();
         readonly Process process;
 
-        public Board(IEnumerable<int> values)
+        public Board(IEnumerable<int> values, params string[] lines)
         {
             string file = Path.GetTempFileName();
-            System.IO.File.WriteAllLines(file, values.Select(v => v.ToString()));
+            System.IO.File.WriteAllLines(file, lines.Concat(values.Select(v => v.ToString())));
             var start = new ProcessStartInfo("python3", "\"" + Ui.Root() + "/stubs/board.py\" " + file + " " + Port);
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;

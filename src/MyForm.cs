@@ -61,9 +61,7 @@ namespace EEGSampler
 
             //fix samples per second
             intSmplPerSec = 250;
-            Color myColor = new Color();
-            myColor = Color.White;
-            myBrush = new SolidBrush(myColor);
+            myBrush = new SolidBrush(Color.White);
             try
             {
                 // If building the controls fails, the partly built form is disposed and the
@@ -99,7 +97,6 @@ namespace EEGSampler
             bool myShiftFlag = false;
 
             //update samples to buffer array
-            myCounter = 0;
             // Drains whatever the port has buffered on this tick. It stops early on a timeout,
             // when sampling is switched off, or when the buffer holds intNumofSamples samples.
             // intCurrArrayCntr stays fixed here, so new samples land at intCurrArrayCntr +
@@ -533,15 +530,15 @@ namespace EEGSampler
                 myWriter.WriteLine(textBox1.Text);
                 myWriter.WriteLine(comboBox1.Text);
                 myWriter.WriteLine(comboBox2.Text);
-                myWriter.WriteLine((int)intSamplingTime);
-                myWriter.WriteLine((int)intNumofSamples);
+                myWriter.WriteLine(intSamplingTime);
+                myWriter.WriteLine(intNumofSamples);
 
                 //save sample arrays to file
                 for (int i1 = 0; i1 < intNumofSamples; i1++)
                 {
-                    myWriter.WriteLine((int)intSampleArray1[i1]);
-                    myWriter.WriteLine((int)intSampleArray2[i1]);
-                    myWriter.WriteLine((int)intSampleArray3[i1]);
+                    myWriter.WriteLine(intSampleArray1[i1]);
+                    myWriter.WriteLine(intSampleArray2[i1]);
+                    myWriter.WriteLine(intSampleArray3[i1]);
                 };
                 myWriter.Close();
 
@@ -590,10 +587,7 @@ namespace EEGSampler
         //about
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            String mymessage = null;
-
-            mymessage = "ObveFen EEG Sampler App V1.0" + "\n" + "Written by Alex Example, June 2018";
-            MessageBox.Show(mymessage, "ObveFen EEG Sampler", MessageBoxButtons.OK);
+            MessageBox.Show("ObveFen EEG Sampler App V1.0" + "\n" + "Written by Alex Example, June 2018", "ObveFen EEG Sampler", MessageBoxButtons.OK);
         }
 
         //on app.load - setup current date and time
@@ -614,8 +608,6 @@ namespace EEGSampler
             Font myFont = null;
             SolidBrush myBrush = null;
 
-            myStrFmt = null;
-            myText = null;
             x = bounds.Left + 50;
             // For a 1027-wide area the plot runs from x=50 to x=1010, a 960 px span. This is the
             // same span the sample x mapping uses.
@@ -638,8 +630,7 @@ namespace EEGSampler
 
             if (myBlackPen == null)
             {
-                Color myColor = Color.Black;
-                myBlackPen = new Pen(myColor);
+                myBlackPen = new Pen(Color.Black);
             }
 
             //setup pen for black graticules
@@ -722,8 +713,7 @@ namespace EEGSampler
             // second, and a 60 s capture (mywidth 55) every 10 s. For example, 15 s gives the
             // labels 0, 5, 10, 15.
             mystep = 5;
-            mywidth = intSamplingTime;
-            mywidth = mywidth - 5;
+            mywidth = intSamplingTime - 5;
             switch (mywidth)
             {
                 case 0: mystep = 1; break;
@@ -784,7 +774,6 @@ namespace EEGSampler
                 case 55: mystep = 10; break;
             };
 
-            i = 0;
             // Labels run from 0 up to and including the sampling time, and each is placed at its
             // own seconds mark times intSecSp.
             for (i = 0; (i * mystep) <= intSamplingTime; i++)
@@ -817,11 +806,10 @@ namespace EEGSampler
         //start sampling
         private void button1_Click(object sender, EventArgs e)
         {
-            bool testState = true;
             RegistryKey theKey = null;
 
             //stop sampling if active
-            if (samplingActive == testState)
+            if (samplingActive == true)
             {
                 StopSampling();
                 serialPort1.WriteLine("s");
@@ -883,15 +871,13 @@ namespace EEGSampler
             };
 
             //fetch sampling configuration
-            intSamplingTime = (short)Int16.Parse(comboBox3.Text);
+            intSamplingTime = Int16.Parse(comboBox3.Text);
             // Sampling time in seconds x 250 samples per second. For example, 30 s gives 7500
             // samples, which also becomes the progress bar maximum.
             intNumofSamples = (short)(intSmplPerSec * intSamplingTime);
 
             //fix graduations for plot
-            string datestr;
-            datestr = DateTime.Now.ToString();
-            textBox1.Text = datestr;
+            textBox1.Text = DateTime.Now.ToString();
             if (FormGraphic == null) { FormGraphic = pictureBox1.CreateGraphics(); };
             Rectangle bounds = new Rectangle(0, 0, pictureBox1.Bounds.Width, pictureBox1.Bounds.Height);
             // The grid is drawn first, because UpdatePlots only adds line segments on top of it.
@@ -903,7 +889,7 @@ namespace EEGSampler
             // The minimum is 1 and there is one step per plotted sample, matching StopSampling's
             // reset to 1.
             progressBar1.Minimum = 1;
-            progressBar1.Maximum = (int)intNumofSamples;
+            progressBar1.Maximum = intNumofSamples;
             progressBar1.Step = 1;
             progressBar1.Value = 1;
             openToolStripMenuItem.Enabled = false;
@@ -940,8 +926,7 @@ namespace EEGSampler
             // changes between screen (2) and print (1).
             if (myRedPen == null)
             {
-                Color myColor = Color.Red;
-                myRedPen = new Pen(myColor);
+                myRedPen = new Pen(Color.Red);
             };
             myRedPen.Width = lineWidth;
 
@@ -1002,8 +987,7 @@ namespace EEGSampler
         {
             if (myRedPen == null)
             {
-                Color myColor = Color.Red;
-                myRedPen = new Pen(myColor);
+                myRedPen = new Pen(Color.Red);
             };
             myRedPen.Width = lineWidth;
 
@@ -1060,8 +1044,7 @@ namespace EEGSampler
         {
             if (myRedPen == null)
             {
-                Color myColor = Color.Red;
-                myRedPen = new Pen(myColor);
+                myRedPen = new Pen(Color.Red);
             };
             myRedPen.Width = lineWidth;
 
@@ -1158,7 +1141,7 @@ namespace EEGSampler
             ShowGraticules(pGraphics, bounds);
             // While sampling, only the slots already read this capture are plotted; otherwise the
             // first intNumofSamples slots, so after a scroll it shows the shifted buffer.
-            int myNumsamples = samplingActive ? intCurrArrayCntr : (int)this.intNumofSamples;
+            int myNumsamples = samplingActive ? intCurrArrayCntr : intNumofSamples;
             for (int i1 = 0; i1 < myNumsamples; i1++)
             {
                 PlotCh1Sample(pGraphics, bounds, lineWidth, i1);
@@ -1176,9 +1159,6 @@ namespace EEGSampler
             SolidBrush myBrush;
             Font myFontlarge = null;
             Font myFontsmall = null;
-            myBrush = null;
-            myStrFmt = null;
-            myText = null;
 
             //create font
             myFontlarge = new Font("Arial Bold", 14);
@@ -1191,13 +1171,13 @@ namespace EEGSampler
             // Both header lines are centred horizontally on the header strip, at 10 px and 40 px
             // below its top.
             x1 = (float)((bounds.Left + bounds.Right) / 2.0);
-            y = (float)(bounds.Top + 10);
+            y = bounds.Top + 10;
             myStrFmt.Alignment = StringAlignment.Center;
             pGraphics.DrawString(myText, myFontlarge, myBrush, x1, y, myStrFmt);
             myText = "Baud Rate: " + comboBox2.Text + "   COM Port: " + comboBox1.Text;
             myText = myText + ",   Sampling Time: " + intSamplingTime + " seconds";
             x1 = (float)((bounds.Left + bounds.Right) / 2.0);
-            y = (float)(bounds.Top + 40);
+            y = bounds.Top + 40;
             myStrFmt.Alignment = StringAlignment.Center;
             pGraphics.DrawString(myText, myFontsmall, myBrush, x1, y, myStrFmt);
         }
@@ -1215,12 +1195,10 @@ namespace EEGSampler
         //resize event
         protected override void OnResize(EventArgs e)
         {
-            Rectangle r = this.Bounds;
             // The picture box is always held at this fixed size, so the plot scale does not follow
             // the window size.
-            Size mysize = new Size(1027, 553);
             //fill to max dimensions
-            pictureBox1.Size = mysize;
+            pictureBox1.Size = new Size(1027, 553);
             //reload the data
             pictureBox1.Invalidate();
         }
@@ -1234,8 +1212,7 @@ namespace EEGSampler
             float lineWidth = 2.5f;
 
             //draw available samples
-            int numsamples1 = (int)this.intNumofSamples;
-            for (int i1 = 0; i1 < numsamples1; i1++)
+            for (int i1 = 0; i1 < intNumofSamples; i1++)
             {
                 PlotCh1Sample(pGraphics, bounds, lineWidth, i1);
                 PlotCh2Sample(pGraphics, bounds, lineWidth, i1);

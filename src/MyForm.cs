@@ -615,12 +615,12 @@ namespace EEGSampler
             y = bounds.Top + 10;
             short mystep = 0, i;
             float fx1;
-            int width, I2, my, my1, my2;
+            int width, my, my1, my2;
             my1 = bounds.Top + 170;
             my = bounds.Top + 190;
             my2 = bounds.Top + 350;
             y1 = bounds.Top + 370;
-            I2 = bounds.Top + 530;
+            y2 = bounds.Top + 530;
 
             //compute graphs and axis
             width = x1 - x;
@@ -639,7 +639,7 @@ namespace EEGSampler
             //draw X and Y axis
             FormGraphic.DrawLine(myBlackPen, x, y, x, my1);
             FormGraphic.DrawLine(myBlackPen, x, my, x, my2);
-            FormGraphic.DrawLine(myBlackPen, x, y1, x, I2);
+            FormGraphic.DrawLine(myBlackPen, x, y1, x, y2);
             // The heavier lines sit at mid-height, +80, of each panel.
             FormGraphic.DrawLine(myBlackPen, x, y + 80, x1, y + 80);
             FormGraphic.DrawLine(myBlackPen, x, my + 80, x1, my + 80);
@@ -702,7 +702,7 @@ namespace EEGSampler
             //write text on graph
             myText = "SECONDS";
             fx1 = (x + (width * 3) / 4);
-            float fy = I2 + 8;
+            float fy = y2 + 8;
             myStrFmt.Alignment = StringAlignment.Center;
             FormGraphic.DrawString(myText, myFont, myBrush, fx1, fy, myStrFmt);
 
@@ -784,7 +784,7 @@ namespace EEGSampler
                 fx1 = x + (i * mystep) * intSecSp;
                 FormGraphic.DrawString(myText, myFont, myBrush, fx1, my1 + 2, myStrFmt);
                 FormGraphic.DrawString(myText, myFont, myBrush, fx1, my2 + 2, myStrFmt);
-                FormGraphic.DrawString(myText, myFont, myBrush, fx1, I2 + 2, myStrFmt);
+                FormGraphic.DrawString(myText, myFont, myBrush, fx1, y2 + 2, myStrFmt);
             };
 
             //label Y-axis
@@ -797,7 +797,7 @@ namespace EEGSampler
             myText = "Ch 2";
             FormGraphic.DrawString(myText, myFont, myBrush, x - 20, my2 - 80, myStrFmt);
             myText = "Ch 3";
-            FormGraphic.DrawString(myText, myFont, myBrush, x - 20, I2 - 80, myStrFmt);
+            FormGraphic.DrawString(myText, myFont, myBrush, x - 20, y2 - 80, myStrFmt);
             myFont.Dispose();
             myBrush.Dispose();
             myStrFmt.Dispose();

@@ -684,11 +684,11 @@ namespace EEGSampler
                 intSecSp = (short)(960 / intSamplingTime);
                 for (i1 = 1; (i1 * intSecSp) < 960; i1++)
                 {
-                    FormGraphic.DrawLine(myBlackPen, x + (i1 * intSecSp), y, x + (i1 * intSecSp), y + 160);
+                    FormGraphic.DrawLine(myBlackPen, x + (i1 * intSecSp), y, x + (i1 * intSecSp), y + height1);
                     FormGraphic.DrawLine(myBlackPen, x + (i1 * intSecSp), my, x + (i1 *
-                   intSecSp), my + 160);
+                   intSecSp), my + height1);
                     FormGraphic.DrawLine(myBlackPen, x + (i1 * intSecSp), y1, x + (i1 *
-                   intSecSp), y1 + 160);
+                   intSecSp), y1 + height1);
                 }
                 ;
             }
@@ -964,9 +964,9 @@ namespace EEGSampler
             rawOffsetValue = (int)(rawSampleValue / 6.4);
 
             //check bounds
-            if (rawOffsetValue > 160)
+            if (rawOffsetValue > height1)
             {
-                rawOffsetValue = 160;
+                rawOffsetValue = height1;
             }
             else if (rawOffsetValue < 0)
             {
@@ -1025,9 +1025,9 @@ namespace EEGSampler
             rawOffsetValue = (int)(rawSampleValue / 6.4);
 
             //check bounds
-            if (rawOffsetValue > 160)
+            if (rawOffsetValue > height1)
             {
-                rawOffsetValue = 160;
+                rawOffsetValue = height1;
             }
             else if (rawOffsetValue < 0)
             {
@@ -1082,9 +1082,9 @@ namespace EEGSampler
             rawOffsetValue = (int)(rawSampleValue / 6.4);
 
             //check bounds
-            if (rawOffsetValue > 160)
+            if (rawOffsetValue > height1)
             {
-                rawOffsetValue = 160;
+                rawOffsetValue = height1;
             }
             else if (rawOffsetValue < 0)
             {
